@@ -1,0 +1,10 @@
+namespace DRAVEVIO.Robotics.Dcl
+{
+	using System;
+
+	public class DclEventArgs : EventArgs
+	{
+		// The time the controller sent the event.
+		internal DateTime _time;
+	}
+}
