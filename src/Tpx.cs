@@ -979,71 +979,57 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 						// Unlike the other cases, settings are read even when registerPath is
 						// empty.
 						case "UIShow":
-									TpUIShowEventArgs msg = null;
-									retVal = new TpUIShowEventArgs(parent);
-									msg = (TpUIShowEventArgs) retVal;
-									string returnValue = string.Empty;
-									bool success = false;
-									success = Tpx.TpxEventArgs.GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "AssemblyName"), out returnValue);	
-									if (success == true)		 
+									TpUIShowEventArgs msg = new TpUIShowEventArgs(parent);
+									retVal = msg;
+									string returnValue;
+									bool success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "AssemblyName"), out returnValue);
+									if (success)
 									{
 										msg._assemblyPath = TaBortDubbelFnuttarna(returnValue);
 									}
-									success = false;
-									returnValue = string.Empty;
-									success = Tpx.TpxEventArgs.GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "TypeName"), out returnValue);
-									if (success == true)		   
+									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "TypeName"), out returnValue);
+									if (success)
 									{
 										msg._typeName = TaBortDubbelFnuttarna(returnValue);
 									}
-									success = false;
-									returnValue = string.Empty;
-									success = Tpx.TpxEventArgs.GetData (parent._cmdSvr, string.Format (registerPath, DclBase.ControllerUrl, "InitCmd"), out returnValue);
+									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "InitCmd"), out returnValue);
 									msg._initCmdPresent = success;
-									if (success == true)		  
+									if (success)
 									{
-										msg._initCmd = TaBortDubbelFnuttarna (returnValue);
+										msg._initCmd = TaBortDubbelFnuttarna(returnValue);
 									}
-									success = false;
-									returnValue = string.Empty;
-									success = Tpx.TpxEventArgs.GetData (parent._cmdSvr, string.Format (registerPath, DclBase.ControllerUrl, "InstanceID"), out returnValue);
+									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "InstanceID"), out returnValue);
 									msg._instanceIDPresent = success;
-									if (success == true)		  
+									if (success)
 									{
-										returnValue = string.Empty;
 										// The InstanceID setting only marks that an ID exists; the
 										// value itself is read from UIShowInstID. AllowExponent
 										// alone rejects a sign, so a negative ID fails to parse.
-										success = Tpx.TpxEventArgs.GetData (parent._cmdSvr, string.Format (registerPath, DclBase.ControllerUrl, "UIShowInstID"), out returnValue);
-										msg._instanceID = System.Int32.Parse (returnValue, NumberStyles.AllowExponent);											
+										GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "UIShowInstID"), out returnValue);
+										msg._instanceID = int.Parse(returnValue, NumberStyles.AllowExponent);
 									}
-									success = false;
-									returnValue = string.Empty;
-									success = Tpx.TpxEventArgs.GetData (parent._cmdSvr, string.Format (registerPath, DclBase.ControllerUrl, "Status"), out returnValue);
+									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "Status"), out returnValue);
 									msg._statusPresent = success;
-									if (success == true)		   
+									if (success)
 									{
-										msg._status = Convert.ToInt32 (returnValue);
+										msg._status = Convert.ToInt32(returnValue);
 									}
-									success = false;
-									returnValue = string.Empty;
-									success = Tpx.TpxEventArgs.GetData (parent._cmdSvr, string.Format (registerPath, DclBase.ControllerUrl, "boolNoCloseBtn"), out returnValue);
-									if (success == true)		  
+									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "boolNoCloseBtn"), out returnValue);
+									if (success)
 									{
-										msg._noCloseBtn = Convert.ToBoolean (returnValue);
+										msg._noCloseBtn = Convert.ToBoolean(returnValue);
 									}
-									else		   
+									else
 									{
 										msg._noCloseBtn = false;
 									}
 									break;
 						case IAlphaEntry:
-									TpReadStrEventArgs tres = null;
-									retVal = new TpReadStrEventArgs(parent);
+									TpReadStrEventArgs tres = new TpReadStrEventArgs(parent);
+									retVal = tres;
 									if(registerPath != string.Empty)
 									{
 										retVal._uiData = new UIDataExt();
-										tres = (TpReadStrEventArgs)retVal;
 										GetHeaderIcon(parent._cmdSvr, registerPath, ref retVal._uiData);
 										GetMessage(parent._cmdSvr, registerPath, ref retVal._uiData);
 
@@ -1052,12 +1038,11 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 									}
 									break;
 						case IListView:
-									TpReadListEventArgs trea = null;
-									retVal = new TpReadListEventArgs(parent);
+									TpReadListEventArgs trea = new TpReadListEventArgs(parent);
+									retVal = trea;
 									if(registerPath != string.Empty)
 									{
 										retVal._uiData = new UIDataExt();
-										trea = (TpReadListEventArgs)retVal;
 										GetHeaderIcon(parent._cmdSvr, registerPath, ref retVal._uiData);
 										GetButtons(parent._cmdSvr, registerPath, ref retVal._uiData, false);
 
