@@ -982,39 +982,39 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 									TpUIShowEventArgs msg = new TpUIShowEventArgs(parent);
 									retVal = msg;
 									string returnValue;
-									bool success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "AssemblyName"), out returnValue);
+									bool success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, TpUIShowEventArgs.ASSEMBLY_NAME), out returnValue);
 									if (success)
 									{
 										msg._assemblyPath = TaBortDubbelFnuttarna(returnValue);
 									}
-									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "TypeName"), out returnValue);
+									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, TpUIShowEventArgs.TYPE_NAME), out returnValue);
 									if (success)
 									{
 										msg._typeName = TaBortDubbelFnuttarna(returnValue);
 									}
-									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "InitCmd"), out returnValue);
+									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, TpUIShowEventArgs.INIT_CMD), out returnValue);
 									msg._initCmdPresent = success;
 									if (success)
 									{
 										msg._initCmd = TaBortDubbelFnuttarna(returnValue);
 									}
-									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "InstanceID"), out returnValue);
+									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, TpUIShowEventArgs.INSTANCE_ID), out returnValue);
 									msg._instanceIDPresent = success;
 									if (success)
 									{
 										// The InstanceID setting only marks that an ID exists; the
 										// value itself is read from UIShowInstID. AllowExponent
 										// alone rejects a sign, so a negative ID fails to parse.
-										GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "UIShowInstID"), out returnValue);
+										GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, TpUIShowEventArgs.UI_SHOW_INST_ID), out returnValue);
 										msg._instanceID = int.Parse(returnValue, NumberStyles.AllowExponent);
 									}
-									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "Status"), out returnValue);
+									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, TpUIShowEventArgs.STATUS), out returnValue);
 									msg._statusPresent = success;
 									if (success)
 									{
 										msg._status = Convert.ToInt32(returnValue);
 									}
-									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "boolNoCloseBtn"), out returnValue);
+									success = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, TpUIShowEventArgs.NO_CLOSE_BTN), out returnValue);
 									if (success)
 									{
 										msg._noCloseBtn = Convert.ToBoolean(returnValue);
