@@ -852,9 +852,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 						if(buttons != -1)
 						{
 							data._buttonsEnabled = true;
-							// The value is parsed a second time here; buttons already holds the
-							// same number.
-							data._buttons = ParseButtons(int.Parse(value));
+							data._buttons = ParseButtons(buttons);
 						}
 					}
 					else if(defaultOk)
@@ -964,7 +962,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
 								if(instructionName == INumEntry|| instructionName == IDnumEntry)
 									num._asInteger = GetData(parent._cmdSvr, string.Format(registerPath, DclBase.ControllerUrl, "ASINTEGER"), out result)
-										&& result.ToUpper() == "TRUE" ? true : false;
+										&& result.ToUpper() == "TRUE";
 								else
 								{
 									TpReadTuneEventArgs tune = (TpReadTuneEventArgs)retVal;
@@ -1172,7 +1170,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				string taskName = string.Empty;
 				try
 				{
-					taskName = string.Empty;
 					string taskPath = "RAPID/";
 					if (path.StartsWith(taskPath)) 
 					{
@@ -1630,7 +1627,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				{
 						// Status is written back to the Status item only when the instruction
 						// supplied one. TPError is always written.
-						if(this._statusPresent == true)
+						if(this._statusPresent)
 							SetAnswerEx(STATUS, status.ToString()); // UIShow Class.
 						SetAnswerEx(CTRL_STATUS, status.ToString()); // External Class.
 				}
@@ -1649,7 +1646,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				initCmd = string.Empty;
 				try
 				{
-				    if (this._initCmdPresent == true)
+				    if (this._initCmdPresent)
 					{
 						initCmd = this._initCmd;
 						return true;
@@ -1671,7 +1668,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				instanceID = -1;
 				try
 				{
-				    if (this._instanceIDPresent == true)
+				    if (this._instanceIDPresent)
 					{
 						instanceID = this._instanceID;
 						return true;
@@ -1693,7 +1690,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				status = 0;
 				try
 				{
-				    if (this._statusPresent == true)
+				    if (this._statusPresent)
 					{
 						status = this._status;
 						return true;
